@@ -81,7 +81,7 @@ namespace AS.MfcHost {
 		/// code unchanged.
 		/// </summary>
 		[return: MarshalAs(UnmanagedType.U1)]
-        public virtual bool TranslateAcceleratorA(ref MSG msg, ModifierKeys modifiers)
+        public virtual bool TranslateAccelerator(ref MSG msg, ModifierKeys modifiers)
         {
             unsafe
             {
@@ -116,6 +116,45 @@ namespace AS.MfcHost {
         /// </summary>
         protected override void DestroyWindowCore(HandleRef hwnd)
         {
+        }
+
+        /// <summary>
+        /// Attaches the native view to the parent window with the control's settings, then hooks the
+        /// main window's closing and the dispatcher's idle time to the view.
+        /// </summary>
+        protected unsafe override HandleRef BuildWindowCore(HandleRef hwndParent)
+        {
+            AFX_MODULE_STATE* moduleState;
+            m_hMfcViewWnd = Module1.MY_ATTACH_HOSTED_VIEW(m_CUnmanageHelper, (HWND__*)hwndParent.Handle.ToPointer(), _SourceDocument, _CreateWndCmd, _TemplatePosition,
+                _MfcAssemblyName, _MfcRootNamespace, _AutoSize, DefaultClassStyle, &moduleState);
+            m_MfcModuleState = moduleState;
+            m_MfcAppAdapter = MfcAppAdapter.GetMfcAppAdapter(moduleState);
+            m_IsViewDetached = false;
+            global::System.Windows.Application.Current.MainWindow.Closing += MainWindowClosing;
+            ComponentDispatcher.ThreadIdle += delegate { OnIdle(); };
+            UpdateZoom();
+            return new HandleRef(this, (IntPtr)m_hMfcViewWnd);
+        }
+
+        protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
+        {
+            base.OnPropertyChanged(e);
+            if (e.Property == ZoomProperty)
+            {
+                UpdateZoom();
+            }
+        }
+
+        /// <summary>
+        /// Hands Zoom on to an attached view when it differs from the last value handed on.
+        /// </summary>
+        private unsafe void UpdateZoom()
+        {
+            if (!m_IsViewDetached && Zoom != m_LastZoom)
+            {
+                m_LastZoom = Zoom;
+                Module1.MY_SET_ZOOM(m_CUnmanageHelper, m_LastZoom);
+            }
         }
 
         protected override IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref Boolean handled)
@@ -358,6 +397,45 @@ namespace AS.MfcHost {
         {
         }
 
+        /// <summary>
+        /// Attaches the native view to the parent window with the control's settings, then hooks the
+        /// main window's closing and the dispatcher's idle time to the view.
+        /// </summary>
+        protected unsafe override HandleRef BuildWindowCore(HandleRef hwndParent)
+        {
+            AFX_MODULE_STATE* moduleState;
+            m_hMfcViewWnd = Module1.MY_ATTACH_HOSTED_VIEWEX(m_CUnmanageHelperEx, (HWND__*)hwndParent.Handle.ToPointer(), _SourceDocument, _CreateWndCmd, _TemplatePosition,
+                _MfcAssemblyName, _MfcRootNamespace, _AutoSize, &moduleState);
+            m_MfcModuleState = moduleState;
+            m_MfcAppAdapter = MfcAppAdapter.GetMfcAppAdapter(moduleState);
+            m_IsViewDetached = false;
+            global::System.Windows.Application.Current.MainWindow.Closing += MainWindowClosing;
+            ComponentDispatcher.ThreadIdle += delegate { OnIdle(); };
+            UpdateZoom();
+            return new HandleRef(this, (IntPtr)m_hMfcViewWnd);
+        }
+
+        protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
+        {
+            base.OnPropertyChanged(e);
+            if (e.Property == ZoomProperty)
+            {
+                UpdateZoom();
+            }
+        }
+
+        /// <summary>
+        /// Hands Zoom on to an attached view when it differs from the last value handed on.
+        /// </summary>
+        private unsafe void UpdateZoom()
+        {
+            if (!m_IsViewDetached && Zoom != m_LastZoom)
+            {
+                m_LastZoom = Zoom;
+                Module1.MY_SET_ZOOMEX(m_CUnmanageHelperEx, m_LastZoom);
+            }
+        }
+
         protected unsafe override void OnGotFocus(RoutedEventArgs e)
         {
             if (!m_IsViewDetached)
@@ -415,7 +493,7 @@ namespace AS.MfcHost {
 
 
 		[return: MarshalAs(UnmanagedType.U1)]
-        public virtual bool TranslateAcceleratorA(ref MSG msg, ModifierKeys modifiers)
+        public virtual bool TranslateAccelerator(ref MSG msg, ModifierKeys modifiers)
         {
             unsafe
             {
