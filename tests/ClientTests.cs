@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Pipes;
 using System.Reflection;
+using System.Threading.Tasks;
 using Microsoft.Win32;
 using Xunit;
 
@@ -97,7 +98,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void HandsTheFilesToTheRunningMainProgramThroughThePipe()
+		public async Task HandsTheFilesToTheRunningMainProgramThroughThePipe()
 		{
 			var work = WorkFolder(false);
 			// Only a native process is listed under its own name here.
@@ -108,7 +109,7 @@ namespace Tests
 			{
 				var connected = pipe.WaitForConnectionAsync();
 				Assert.Equal("", Start(work, "a.pd2 b.pd2"));
-				Assert.True(connected.Wait(10000));
+				Assert.Same(connected, await Task.WhenAny(connected, Task.Delay(10000)));
 				Assert.Equal(Path.Combine(work, "a.pd2") + "\n" + Path.Combine(work, "b.pd2") + "\n", new StreamReader(pipe).ReadToEnd());
 				running.Kill();
 			}
