@@ -9,8 +9,9 @@ namespace Tests
 	static class Dialogs
 	{
 		// Runs a program's Main on this thread, noting the title of every window it shows ("box:" for
-		// a message box, which is answered). With mutexName, another thread holds that mutex meanwhile.
-		public static List<string> Run(string program, string mutexName = null)
+		// a message box, which is answered) and telling onSeen. With mutexName, another thread holds that
+		// mutex meanwhile.
+		public static List<string> Run(string program, string mutexName = null, System.Action<string> onSeen = null)
 		{
 			var seen = new List<string>();
 			var entry = Assembly.Load(program).EntryPoint;
@@ -39,6 +40,7 @@ namespace Tests
 					if (!seen.Contains(title))
 					{
 						seen.Add(title);
+						onSeen?.Invoke(title);
 					}
 					if (title.StartsWith("box:"))
 					{

@@ -5,6 +5,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using RALNONO.Ge.ClickOnce.Core.Properties;
 using Xunit;
@@ -16,12 +17,14 @@ namespace Tests
 		static readonly string Entry = Assembly.GetEntryAssembly().GetName().Name;
 
 		// Runs the setup with the install URI's server answered on loopback through the proxy setting;
-		// returns the windows seen, the request line the server got and the exit code.
+		// it answers once the setup window is seen. Returns the windows seen, the request line the
+		// server got and the exit code.
 		static (List<string> Seen, string Request, int ExitCode) Install(string status, string body)
 		{
 			var server = new TcpListener(IPAddress.Loopback, 0);
 			server.Start();
 			WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", ((IPEndPoint)server.LocalEndpoint).Port);
+			var shown = new ManualResetEventSlim();
 			var request = Task.Run(() =>
 			{
 				using (var client = server.AcceptTcpClient())
@@ -32,13 +35,14 @@ namespace Tests
 					while (reader.ReadLine() != "")
 					{
 					}
+					shown.Wait(10000);
 					writer.Write("HTTP/1.1 " + status + "\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n" + body);
 					return line;
 				}
 			});
 			try
 			{
-				var seen = Dialogs.Run("PatternMagic2Setup");
+				var seen = Dialogs.Run("PatternMagic2Setup", onSeen: title => shown.Set());
 				return (seen, request.Result, Environment.ExitCode);
 			}
 			finally
