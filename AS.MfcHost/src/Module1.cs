@@ -40,9 +40,9 @@ internal static unsafe class Module1
     internal delegate void CmdUISetter(int member, [MarshalAs(UnmanagedType.U1)] bool state, string text);
 
     // operator new and delete: a raw native block, constructed and destroyed by the native side.
-    internal static void* @new(uint size)
+    internal static void* @new(int size)
     {
-        return Marshal.AllocHGlobal((int)size).ToPointer();
+        return Marshal.AllocHGlobal(size).ToPointer();
     }
 
     internal static void delete(void* block)

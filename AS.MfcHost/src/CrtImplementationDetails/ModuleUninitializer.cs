@@ -17,14 +17,14 @@ namespace CrtImplementationDetails
         [SecuritySafeCritical]
         internal void AddHandler(EventHandler handler)
         {
-            bool flag = false;
+            bool lockTaken = false;
             // Constrained regions plus the lockTaken flag make sure the lock is released even if
             // an asynchronous exception occurs right after Enter.
             RuntimeHelpers.PrepareConstrainedRegions();
             try
             {
                 RuntimeHelpers.PrepareConstrainedRegions();
-                Monitor.Enter(_lock, ref flag);
+                Monitor.Enter(_lock, ref lockTaken);
                 // The handler is prepared ahead of time so calling it during unload does not need
                 // JIT compilation.
                 RuntimeHelpers.PrepareDelegate(handler);
@@ -32,7 +32,7 @@ namespace CrtImplementationDetails
             }
             finally
             {
-                if (flag)
+                if (lockTaken)
                 {
                     Monitor.Exit(_lock);
                 }

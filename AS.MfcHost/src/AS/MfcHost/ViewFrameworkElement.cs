@@ -51,13 +51,12 @@ namespace AS.MfcHost {
             }
             // Runs whether or not a detach happened, so the helper is freed even when the view was
             // detached earlier; the field is nulled to avoid a second free.
-            Module1.delete((void*)m_CUnmanageHelper);
+            Module1.delete(m_CUnmanageHelper);
             m_CUnmanageHelper = null;
             // The license from the constructor is disposed last, after the native helper is gone.
-            IDisposable disposable = m_License;
-            if (disposable != null)
+            if (m_License != null)
             {
-                disposable.Dispose();
+                m_License.Dispose();
             }
         }
 
@@ -85,8 +84,7 @@ namespace AS.MfcHost {
         {
             unsafe
             {
-                IntPtr wParam = msg.wParam;
-                return Module1.TranslateAccelerator(m_CUnmanageHelper, (uint)msg.message, wParam.ToPointer());
+                return Module1.TranslateAccelerator(m_CUnmanageHelper, (uint)msg.message, msg.wParam.ToPointer());
             }
         }
 
@@ -178,8 +176,7 @@ namespace AS.MfcHost {
             {
                 // The style returned depends on Focusable, so hosted windows that cannot take
                 // focus get a different window style.
-                int retval = 1342177280;
-                return this.Focusable ? retval : 1476395008;
+                return this.Focusable ? 1342177280 : 1476395008;
             }
         }
 
@@ -205,8 +202,8 @@ namespace AS.MfcHost {
                 m_IsRecoveredError = false;
                 // Starts detached, so detach calls are skipped until a view is attached.
                 m_IsViewDetached = true;
-                // Raw allocation of the native helper; its size must match the native type's size.
-                CUnmanageHelper* allocation = (CUnmanageHelper*)Module1.@new(28U);
+                // Raw allocation of the native helper, of the native type's size.
+                CUnmanageHelper* allocation = (CUnmanageHelper*)Module1.@new(sizeof(CUnmanageHelper));
                 bool constructed = false;
                 CUnmanageHelper* helper;
                 try
@@ -228,7 +225,7 @@ namespace AS.MfcHost {
                     // leak.
                     if (!constructed)
                     {
-                        Module1.delete((void*)allocation);
+                        Module1.delete(allocation);
                     }
                 }
 
@@ -366,12 +363,11 @@ namespace AS.MfcHost {
                 m_IsViewDetached = true;
                 Module1.MY_DETACH_HOSTED_VIEWEX(m_CUnmanageHelperEx);
             }
-            Module1.delete((void*)m_CUnmanageHelperEx);
+            Module1.delete(m_CUnmanageHelperEx);
             m_CUnmanageHelperEx = null;
-            IDisposable disposable = m_License;
-            if (disposable != null)
+            if (m_License != null)
             {
-                disposable.Dispose();
+                m_License.Dispose();
             }
         }
 
@@ -455,9 +451,8 @@ namespace AS.MfcHost {
                 m_MfcModuleState = null;
                 m_IsRecoveredError = false;
                 m_IsViewDetached = true;
-                // The allocation size must match the Ex helper's native size, which differs from
-                // the non-Ex helper's.
-                CUnmanageHelperEx* allocation = (CUnmanageHelperEx*)Module1.@new(32U);
+                // The Ex helper's native size differs from the non-Ex helper's.
+                CUnmanageHelperEx* allocation = (CUnmanageHelperEx*)Module1.@new(sizeof(CUnmanageHelperEx));
                 bool constructed = false;
                 CUnmanageHelperEx* helper;
                 try
@@ -476,7 +471,7 @@ namespace AS.MfcHost {
                 {
                     if (!constructed)
                     {
-                        Module1.delete((void*)allocation);
+                        Module1.delete(allocation);
                     }
                 }
 
@@ -497,8 +492,7 @@ namespace AS.MfcHost {
         {
             unsafe
             {
-                IntPtr wParam = msg.wParam;
-                return Module1.TranslateAccelerator(m_CUnmanageHelperEx, (uint)msg.message, wParam.ToPointer());
+                return Module1.TranslateAccelerator(m_CUnmanageHelperEx, (uint)msg.message, msg.wParam.ToPointer());
             }
         }
 
